@@ -49,11 +49,11 @@ namespace TabWell.Tests
     }
 
     [Fact]
-    public void RunWithoutWpfReportsErrorsWithoutThrowing()
+    public void StartRunsTheMixinsThenFailsForWantOfWpf()
     {
       if (Type.GetType("Mono.Runtime") == null) return;
-      var log = CaptureStandardError(() => Assert.True(JetHost.New.OnWindowsInteractiveTabWellGuiEngine().CreateAndRun().IsWithErrors()));
-      Assert.Contains("WPF could not start", log);
+      var log = CaptureStandardError(() => Assert.Equal(unchecked((int) 0x80004005), LauncherTabWell.Main(0)));
+      Assert.True(log.IndexOf("No Actipro licence", StringComparison.Ordinal) < log.IndexOf("WPF could not start", StringComparison.Ordinal));
     }
   }
 }
