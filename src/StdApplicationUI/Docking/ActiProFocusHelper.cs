@@ -86,11 +86,11 @@ namespace JetBrains.Standalone.TabWell.StdApplicationUI.Docking
         if (src != null)
           return src.RootVisual as UIElement;
 
-        hwnd = JetBrains.Interop.WinApi.User32Dll.Helpers.GetParent(hwnd);
-
         var xstyle = JetBrains.UI.Interop.Helpers.GetWindowStyle(hwnd);
         if ((xstyle & WindowStyles.WS_CHILD) == 0)
           break;
+
+        hwnd = JetBrains.Interop.WinApi.User32Dll.Helpers.GetParent(hwnd);
       }
 
       return null;
