@@ -89,7 +89,9 @@ namespace ActiproSoftware.Windows.Controls.Docking
     {
       base.OnMouseRightButtonUp(e);
       var w = TabWindow(e);
-      if (w?.DockSite != null && w.DockSite.RaiseContextMenu(w)) e.Handled = true;
+      if (w?.DockSite == null) return;
+      w.Activate();
+      if (w.DockSite.RaiseContextMenu(w)) e.Handled = true;
     }
 
     private DockingWindow TabWindow(RoutedEventArgs e)
@@ -156,6 +158,13 @@ namespace ActiproSoftware.Windows.Controls.Docking
     internal void FocusContent()
     {
       if (!(Content is UIElement c && c.Focus())) Focus();
+    }
+
+    // Focus entering an open window makes it the site's active window.
+    protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
+    {
+      base.OnIsKeyboardFocusWithinChanged(e);
+      if ((bool)e.NewValue && IsOpen) DockSite?.Activate(this, false);
     }
 
     private void OnIsOpenChanged()
@@ -246,6 +255,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
     public event EventHandler<DockingWindowEventArgs> WindowActivated, WindowDeactivated, WindowOpened, WindowClosed, WindowRegistered;
     public event EventHandler<DockingWindowContextMenuEventArgs> WindowContextMenu;
 
+    public static DockSite GetDockSite(DependencyObject obj) => (DockSite)obj.GetValue(DockSiteProperty);
     public static void SetControlSize(DependencyObject obj, Size size) => obj.SetValue(ControlSizeProperty, size);
     public static Size GetControlSize(DependencyObject obj) => (Size)obj.GetValue(ControlSizeProperty);
 
@@ -281,6 +291,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
       if (target == old) return;
       old?.Remove(w);
       target.Items.Add(w);
+      if (w.IsOpen) target.Select(w);
       target.Update();
       Fit(w);
     }

@@ -100,6 +100,9 @@ namespace JetBrains.Application.UI.ActionSystem.ActionBar
     // A context menu at the screen point; it closes when the lifetime ends, and its own lifetime ends when it closes.
     public void ShowPopupMenu(Lifetime lifetime, IThreading threading, IActionGroupDef group, Func<IList<DataRule>> dataRules, Point screenPoint)
     {
+      // The point is in device pixels, the menu's offsets in device-independent units.
+      var source = System.Windows.Application.Current?.MainWindow == null ? null : PresentationSource.FromVisual(System.Windows.Application.Current.MainWindow);
+      if (source?.CompositionTarget != null) screenPoint = source.CompositionTarget.TransformFromDevice.Transform(screenPoint);
       var menu = new ContextMenu { Placement = PlacementMode.AbsolutePoint, HorizontalOffset = screenPoint.X, VerticalOffset = screenPoint.Y };
       FillItems(menu, group, dataRules);
       if (menu.Items.Count == 0)

@@ -35,6 +35,11 @@ namespace JetBrains.DataFlow
       AddAction(closing);
     }
 
+    internal void RemoveAction(Action action)
+    {
+      if (!IsTerminated) myActions.Remove(action);
+    }
+
     internal void Terminate()
     {
       if (IsTerminated) return;
@@ -45,16 +50,28 @@ namespace JetBrains.DataFlow
     }
   }
 
+  /// A lifetime nested in its parent: it ends with the parent, or earlier when terminated.
   public sealed class LifetimeDefinition : IDisposable
   {
+    private readonly Lifetime myParent;
+    private readonly Action myTerminate;
+
     public LifetimeDefinition(Lifetime parent, string id)
     {
       Lifetime = new Lifetime(id);
-      parent.AddAction(Terminate);
+      myParent = parent;
+      myTerminate = Terminate;
+      parent.AddAction(myTerminate);
     }
 
     public Lifetime Lifetime { get; private set; }
-    public void Terminate() { Lifetime.Terminate(); }
+
+    public void Terminate()
+    {
+      myParent.RemoveAction(myTerminate);
+      Lifetime.Terminate();
+    }
+
     public void Dispose() { Terminate(); }
   }
 
@@ -163,7 +180,7 @@ namespace JetBrains.DataFlow
     public Property(string id)
     {
       myId = id;
-      Change = new Signal<PropertyChangedEventArgs<T>>(id);
+      Change = new ChangeSignal(this, new Signal<PropertyChangedEventArgs<T>>(id));
     }
 
     public Property(string id, T value) : this(id) { SetValue(value); }
@@ -171,7 +188,7 @@ namespace JetBrains.DataFlow
     public Property(Lifetime lifetime, string id)
     {
       myId = id;
-      Change = new Signal<PropertyChangedEventArgs<T>>(lifetime, id);
+      Change = new ChangeSignal(this, new Signal<PropertyChangedEventArgs<T>>(lifetime, id));
     }
 
     public Property(Lifetime lifetime, string id, T value) : this(lifetime, id) { SetValue(value); }
@@ -229,13 +246,38 @@ namespace JetBrains.DataFlow
     }
 
     public override string ToString() { return myId + " = " + myValue; }
+
+    /// A new handler is first acknowledged with the current value, if there is one.
+    private sealed class ChangeSignal : ISignal<PropertyChangedEventArgs<T>>
+    {
+      private readonly Property<T> myProperty;
+      private readonly Signal<PropertyChangedEventArgs<T>> mySignal;
+
+      public ChangeSignal(Property<T> property, Signal<PropertyChangedEventArgs<T>> signal)
+      {
+        myProperty = property;
+        mySignal = signal;
+      }
+
+      public void Advise(Lifetime lifetime, Action<PropertyChangedEventArgs<T>> handler)
+      {
+        mySignal.Advise(lifetime, handler);
+        if (!lifetime.IsTerminated && myProperty.HasValue)
+          handler(new PropertyChangedEventArgs<T>(false, default(T), true, myProperty.myValue));
+      }
+
+      public void Fire(PropertyChangedEventArgs<T> value) { mySignal.Fire(value); }
+    }
   }
 
   public static class DataFlowEx
   {
+    /// Only later changes reach the handler, not the acknowledgement of the current value.
     public static void Advise_NoAcknowledgement<T>(this ISignal<PropertyChangedEventArgs<T>> signal, Lifetime lifetime, Action<PropertyChangedEventArgs<T>> handler)
     {
-      signal.Advise(lifetime, args => { if (args.HasOld) handler(args); });
+      var acknowledged = false;
+      signal.Advise(lifetime, args => { if (acknowledged) handler(args); });
+      acknowledged = true;
     }
 
     public static void Advise_HasNew<T>(this ISignal<PropertyChangedEventArgs<T>> signal, Lifetime lifetime, Action<PropertyChangedEventArgs<T>> handler)
@@ -256,7 +298,6 @@ namespace JetBrains.DataFlow
       var lifetimes = new SequentialLifetimes(lifetime);
       Action<bool, T> next = (hasValue, value) => lifetimes.Next(lt => { if (hasValue) handler(lt, value); });
       property.Change.Advise(lifetime, args => next(args.HasNew, args.New));
-      if (property.HasValue) next(true, property.Value);
     }
 
     public static void ForEachValue_NotNull<T>(this IProperty<T> property, Lifetime lifetime, Action<Lifetime, T> handler) where T : class
@@ -415,7 +456,10 @@ namespace JetBrains.Application.Extensions
     /// Passes later changes on through the guard; the current value is not pushed.
     public static void FlowIntoGuarded_NoReplay<T>(this IProperty<T> source, Lifetime lifetime, IProperty<T> target, ReentrancyGuard guard, string id)
     {
-      source.Change.Advise_HasNew(lifetime, args => guard.ExecuteOrQueue(id ?? "FlowIntoGuarded", () => target.Value = args.New));
+      source.Change.Advise_NoAcknowledgement(lifetime, args =>
+      {
+        if (args.HasNew) guard.ExecuteOrQueue(id ?? "FlowIntoGuarded", () => target.Value = args.New);
+      });
     }
   }
 }
