@@ -119,7 +119,6 @@ namespace ActiproSoftware.Windows.Controls.Docking
     }
 
     public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-    public ImageSource ImageSource { get => (ImageSource)GetValue(ImageSourceProperty); set => SetValue(ImageSourceProperty, value); }
     public bool? CanClose { get; set; }
     public bool IsOpen { get => (bool)GetValue(IsOpenProperty); internal set => SetValue(IsOpenProperty, value); }
     public bool IsSelected { get => (bool)GetValue(IsSelectedProperty); internal set => SetValue(IsSelectedProperty, value); }

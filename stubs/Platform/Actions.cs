@@ -67,7 +67,6 @@ namespace JetBrains.Application.UI.ActionsRevised.Loader
 {
   public interface IActionDef
   {
-    string Id { get; }
     string Text { get; }
     object Handler { get; }
   }
@@ -170,9 +169,7 @@ namespace JetBrains.Application.DataContext
 {
   public sealed class DataConstant<T>
   {
-    public DataConstant(string name) { Name = name; }
-
-    public string Name { get; }
+    public DataConstant(string name) {}
   }
 
   public interface IDataContext
@@ -182,14 +179,12 @@ namespace JetBrains.Application.DataContext
 
   public sealed class DataRule
   {
-    public DataRule(string id, object constant, Func<IDataContext, object> getValue)
+    public DataRule(object constant, Func<IDataContext, object> getValue)
     {
-      Id = id;
       Constant = constant;
       GetValue = getValue;
     }
 
-    public string Id { get; }
     public object Constant { get; }
     public Func<IDataContext, object> GetValue { get; }
   }

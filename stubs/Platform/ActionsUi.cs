@@ -17,7 +17,6 @@ using JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu;
 using JetBrains.Application.UI.UIAutomation;
 using JetBrains.DataFlow;
 using JetBrains.UI.Extensions;
-using JetBrains.Util;
 using ActionSeparator = JetBrains.Application.UI.ActionSystem.ActionsRevised.Menu.Separator;
 using JetBrains.Util.Logging;
 
@@ -50,7 +49,7 @@ namespace JetBrains.UI.Extensions
       var rules = (List<DataRule>)element.GetValue(DataRulesProperty);
       if (rules == null)
         element.SetValue(DataRulesProperty, rules = new List<DataRule>());
-      var rule = new DataRule(id, constant, ctx => getValue(ctx));
+      var rule = new DataRule(constant, ctx => getValue(ctx));
       lifetime.AddBracket(() => rules.Add(rule), () => rules.Remove(rule));
     }
 

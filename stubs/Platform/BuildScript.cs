@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq.Expressions;
 using System.Reflection;
-using JetBrains.Application.BuildScript;
 using JetBrains.Application.BuildScript.Application.Zones;
 using JetBrains.Application.BuildScript.Solution;
 using JetBrains.Build.Serialization;

@@ -15,11 +15,10 @@ namespace JetBrains.DataFlow
   public class Lifetime
   {
     private readonly List<Action> myActions = new List<Action>();
-    public static readonly Lifetime Eternal = new Lifetime("Eternal");
+    public static readonly Lifetime Eternal = new Lifetime();
 
-    internal Lifetime(string id) { Id = id; }
+    internal Lifetime() {}
 
-    public string Id { get; private set; }
     public bool IsTerminated { get; private set; }
 
     public void AddAction(Action action)
@@ -51,14 +50,14 @@ namespace JetBrains.DataFlow
   }
 
   /// A lifetime nested in its parent: it ends with the parent, or earlier when terminated.
-  public sealed class LifetimeDefinition : IDisposable
+  public sealed class LifetimeDefinition
   {
     private readonly Lifetime myParent;
     private readonly Action myTerminate;
 
-    public LifetimeDefinition(Lifetime parent, string id)
+    public LifetimeDefinition(Lifetime parent)
     {
-      Lifetime = new Lifetime(id);
+      Lifetime = new Lifetime();
       myParent = parent;
       myTerminate = Terminate;
       parent.AddAction(myTerminate);
@@ -71,8 +70,6 @@ namespace JetBrains.DataFlow
       myParent.RemoveAction(myTerminate);
       Lifetime.Terminate();
     }
-
-    public void Dispose() { Terminate(); }
   }
 
   public static class Lifetimes
@@ -80,7 +77,7 @@ namespace JetBrains.DataFlow
     /// Defines a lifetime nested in the parent; it ends with the parent or when terminated.
     public static LifetimeDefinition Define(Lifetime parent, string id = null, Action<LifetimeDefinition> atomicAction = null, ILogger logger = null)
     {
-      var definition = new LifetimeDefinition(parent, id);
+      var definition = new LifetimeDefinition(parent);
       if (atomicAction != null)
         (logger ?? Logger.Root).Catch(() => atomicAction(definition));
       return definition;
@@ -113,8 +110,8 @@ namespace JetBrains.DataFlow
   {
     private readonly List<Action<T>> myHandlers = new List<Action<T>>();
 
-    public Signal(Lifetime lifetime, string id) { lifetime.AddAction(myHandlers.Clear); }
-    public Signal(string id) {}
+    public Signal(Lifetime lifetime) { lifetime.AddAction(myHandlers.Clear); }
+    public Signal() {}
 
     public void Advise(Lifetime lifetime, Action<T> handler)
     {
@@ -138,8 +135,7 @@ namespace JetBrains.DataFlow
   {
     private readonly Signal<bool> mySignal;
 
-    public SimpleSignal(Lifetime lifetime, string id) { mySignal = new Signal<bool>(lifetime, id); }
-    public SimpleSignal(string id) { mySignal = new Signal<bool>(id); }
+    public SimpleSignal(Lifetime lifetime, string id) { mySignal = new Signal<bool>(lifetime); }
 
     public void Advise(Lifetime lifetime, Action handler) { mySignal.Advise(lifetime, _ => handler()); }
     public void Fire() { mySignal.Fire(true); }
@@ -147,13 +143,11 @@ namespace JetBrains.DataFlow
 
   public class PropertyChangedEventArgs<T>
   {
-    public PropertyChangedEventArgs(bool hasOld, T old, bool hasNew, T @new)
+    public PropertyChangedEventArgs(bool hasNew, T @new)
     {
-      HasOld = hasOld; Old = old; HasNew = hasNew; New = @new;
+      HasNew = hasNew; New = @new;
     }
 
-    public bool HasOld { get; private set; }
-    public T Old { get; private set; }
     public bool HasNew { get; private set; }
     public T New { get; private set; }
   }
@@ -165,7 +159,7 @@ namespace JetBrains.DataFlow
     ISignal<PropertyChangedEventArgs<T>> Change { get; }
     void SetValue(T value);
     void SetValue(T value, ReadonlyToken token);
-    void ResetValue(ReadonlyToken token = null);
+    void ResetValue();
     IProperty<T> EnsureReadonly(ReadonlyToken token);
   }
 
@@ -180,7 +174,7 @@ namespace JetBrains.DataFlow
     public Property(string id)
     {
       myId = id;
-      Change = new ChangeSignal(this, new Signal<PropertyChangedEventArgs<T>>(id));
+      Change = new ChangeSignal(this, new Signal<PropertyChangedEventArgs<T>>());
     }
 
     public Property(string id, T value) : this(id) { SetValue(value); }
@@ -188,7 +182,7 @@ namespace JetBrains.DataFlow
     public Property(Lifetime lifetime, string id)
     {
       myId = id;
-      Change = new ChangeSignal(this, new Signal<PropertyChangedEventArgs<T>>(lifetime, id));
+      Change = new ChangeSignal(this, new Signal<PropertyChangedEventArgs<T>>(lifetime));
     }
 
     public Property(Lifetime lifetime, string id, T value) : this(lifetime, id) { SetValue(value); }
@@ -216,17 +210,17 @@ namespace JetBrains.DataFlow
       if (value == null && !myAcceptsNull)
         throw new ArgumentNullException("value", "Property " + myId + " does not accept null.");
       if (HasValue && EqualityComparer<T>.Default.Equals(myValue, value)) return;
-      var args = new PropertyChangedEventArgs<T>(HasValue, myValue, true, value);
+      var args = new PropertyChangedEventArgs<T>(true, value);
       myValue = value;
       HasValue = true;
       Change.Fire(args);
     }
 
-    public void ResetValue(ReadonlyToken token = null)
+    public void ResetValue()
     {
-      CheckToken(token);
+      CheckToken(null);
       if (!HasValue) return;
-      var args = new PropertyChangedEventArgs<T>(true, myValue, false, default(T));
+      var args = new PropertyChangedEventArgs<T>(false, default(T));
       myValue = default(T);
       HasValue = false;
       Change.Fire(args);
@@ -245,8 +239,6 @@ namespace JetBrains.DataFlow
         throw new InvalidOperationException("Property " + myId + " is read-only: " + myToken.Message);
     }
 
-    public override string ToString() { return myId + " = " + myValue; }
-
     /// A new handler is first acknowledged with the current value, if there is one.
     private sealed class ChangeSignal : ISignal<PropertyChangedEventArgs<T>>
     {
@@ -263,7 +255,7 @@ namespace JetBrains.DataFlow
       {
         mySignal.Advise(lifetime, handler);
         if (!lifetime.IsTerminated && myProperty.HasValue)
-          handler(new PropertyChangedEventArgs<T>(false, default(T), true, myProperty.myValue));
+          handler(new PropertyChangedEventArgs<T>(true, myProperty.myValue));
       }
 
       public void Fire(PropertyChangedEventArgs<T> value) { mySignal.Fire(value); }
@@ -382,7 +374,7 @@ namespace JetBrains.DataFlow
     public CollectionEvents(Lifetime lifetime, string id)
     {
       myId = id;
-      myAdded = new Signal<Pair<Lifetime, T>>(lifetime, id);
+      myAdded = new Signal<Pair<Lifetime, T>>(lifetime);
       lifetime.AddAction(() => { foreach (var item in myItems.ToArray()) Remove(item); });
     }
 
@@ -481,7 +473,6 @@ namespace JetBrains.Util
     public Pair(T1 first, T2 second) { First = first; Second = second; }
     public T1 First { get; private set; }
     public T2 Second { get; private set; }
-    public override string ToString() { return "(" + First + ", " + Second + ")"; }
   }
 
   public static class Pair

@@ -11,19 +11,15 @@ namespace JetBrains.Application.Settings
   [AttributeUsage(AttributeTargets.Class)]
   public sealed class SettingsKeyAttribute : Attribute
   {
-    public SettingsKeyAttribute(Type parent, string description) { Parent = parent; Description = description; }
-
-    public Type Parent { get; }
-    public string Description { get; }
+    public SettingsKeyAttribute(Type parent, string description) {}
   }
 
   [AttributeUsage(AttributeTargets.Field)]
   public sealed class SettingsEntryAttribute : Attribute
   {
-    public SettingsEntryAttribute(object defaultValue, string description) { DefaultValue = defaultValue; Description = description; }
+    public SettingsEntryAttribute(object defaultValue, string description) { DefaultValue = defaultValue; }
 
     public object DefaultValue { get; }
-    public string Description { get; }
   }
 
   public sealed class ContextRange

@@ -14,7 +14,6 @@ using System.Windows.Media;
 using System.Xml;
 using JetBrains.Application;
 using JetBrains.Application.Threading;
-using JetBrains.Application.UI.Components.Theming;
 using JetBrains.DataFlow;
 using JetBrains.Util;
 using JetBrains.Util.Interop;
@@ -70,8 +69,8 @@ namespace JetBrains.Application.UI.Components.Theming
 
     public ThemeManager(Lifetime lifetime, IThreading threading, IViewable<IThemeColorFiller> fillers)
     {
-      ThemingAwareChanged = new Signal<Pair<object, ThemingAwareness>>(lifetime, "ThemeManager.ThemingAwareChanged");
-      myColorThemeChanged = new Signal<bool>(lifetime, "ThemeManager.ColorThemeChanged");
+      ThemingAwareChanged = new Signal<Pair<object, ThemingAwareness>>(lifetime);
+      myColorThemeChanged = new Signal<bool>(lifetime);
       fillers.View(lifetime, (lt, filler) => lt.AddBracket(() => myFillers.Add(filler), () => myFillers.Remove(filler)));
     }
 

@@ -2,11 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Threading;
-using JetBrains.Application;
 using JetBrains.DataFlow;
 using JetBrains.Threading;
 using JetBrains.Util.Threading.Tasks;
-using JetBrains.Util;
 using JetBrains.Util.Logging;
 
 namespace JetBrains.Util.Threading.Tasks

@@ -210,11 +210,6 @@ namespace JetBrains.Application.UI.ToolWindowManagement
 
   public class ToolWindowFrameContentPlaceholderAutomation
   {
-    public ToolWindowFrameContentPlaceholderAutomation(Lifetime lifetime, TopLevelToolWindowFrameBase frame, IUIApplication application)
-    {
-      Frame = frame;
-    }
-
-    public TopLevelToolWindowFrameBase Frame { get; }
+    public ToolWindowFrameContentPlaceholderAutomation(Lifetime lifetime, TopLevelToolWindowFrameBase frame, IUIApplication application) {}
   }
 }

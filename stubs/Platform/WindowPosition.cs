@@ -6,7 +6,6 @@ using JetBrains.Application.Interop.NativeHook;
 using JetBrains.DataFlow;
 using JetBrains.Interop.WinApi;
 using JetBrains.UI.StdApplicationUI.Docking;
-using JetBrains.Util;
 using JetBrains.Util.Logging;
 
 namespace JetBrains.Interop.WinApi
