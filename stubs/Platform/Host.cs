@@ -261,10 +261,8 @@ namespace JetBrains.Application.ExceptionReport
 {
   public static class IsModeReportExceptionsComponent
   {
-    public static bool IsModeReportExceptionsCore
-    {
-      get { return System.Environment.GetEnvironmentVariable("TABWELL_NO_EXCEPTION_REPORTS") == null; }
-    }
+    /// The standalone host always reports exceptions.
+    public const bool IsModeReportExceptionsCore = true;
   }
 }
 
