@@ -1,4 +1,4 @@
-// Stand-in for the docking controls: a dock site with tool and document windows in tabbed containers, activation and events.
+// Stand-in for the docking controls: a dock site with tool and document windows in tabbed containers (at its sides, in floating windows and as auto-hide tabs), activation and events.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -71,7 +71,22 @@ namespace ActiproSoftware.Windows.Controls.Docking
       Update();
     }
 
-    internal void Update() => Visibility = Windows.Any(w => w.IsOpen) ? Visibility.Visible : Visibility.Collapsed;
+    // A floating window's container (the content of a window of its own) shows that window while it holds an open docking window
+    // and its dock site is loaded, and closes it once it holds none.
+    internal void Update()
+    {
+      var open = Windows.Any(w => w.IsOpen);
+      Visibility = open ? Visibility.Visible : Visibility.Collapsed;
+      if (!(Parent is Window raft)) return;
+      var site = Windows.FirstOrDefault()?.DockSite;
+      if (site == null) raft.Close();
+      else if (site.IsLoaded)
+      {
+        raft.Owner = Window.GetWindow(site);
+        if (open) raft.Show();
+        else raft.Hide();
+      }
+    }
 
     protected override void OnSelectionChanged(SelectionChangedEventArgs e)
     {
@@ -131,10 +146,10 @@ namespace ActiproSoftware.Windows.Controls.Docking
       set => Move(value, Dir);
     }
 
-    // Moves the window to the documents or to the side of its direction when either changes.
+    // Moves the window to the container of its state and direction when either changes.
     internal void Move(DockingWindowState state, Direction dir)
     {
-      var replace = (state == DockingWindowState.Document) != (myState == DockingWindowState.Document) || dir != Dir;
+      var replace = state != myState || dir != Dir;
       myState = state;
       Dir = dir;
       if (replace) DockSite?.Place(this);
@@ -168,9 +183,13 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
     private void OnIsOpenChanged()
     {
-      Visibility = IsOpen ? Visibility.Visible : Visibility.Collapsed;
+      UpdateVisibility();
       (Parent as DockingWindowContainer)?.Update();
     }
+
+    // An open window shows, but an auto-hide one only while it is its dock site's active window: else just its tab shows.
+    internal void UpdateVisibility() =>
+      Visibility = IsOpen && (myState != DockingWindowState.AutoHide || DockSite?.Active == this) ? Visibility.Visible : Visibility.Collapsed;
   }
 
   public class ToolWindow : DockingWindow
@@ -209,6 +228,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
     internal static readonly Style DefaultStyle;
     private readonly DockPanel myRoot = new DockPanel();
     private readonly Dictionary<Direction, DockingWindowContainer> myTools = new Dictionary<Direction, DockingWindowContainer>();
+    private readonly Dictionary<Direction, DockingWindowContainer> myAutoHides = new Dictionary<Direction, DockingWindowContainer>();
     private TabbedMdiContainer myDocs;
     private DockingWindow myActive;
 
@@ -241,6 +261,12 @@ namespace ActiproSoftware.Windows.Controls.Docking
       center.SetBinding(ContentPresenter.ContentProperty, new Binding("Content") {Source = this});
       myRoot.Children.Add(center);
       AddLogicalChild(myRoot);
+      // Floating windows placed before the site was loaded show now.
+      Loaded += (s, e) =>
+      {
+        foreach (var c in ToolWindows.Concat<DockingWindow>(DocumentWindows).Select(w => w.Parent).OfType<DockingWindowContainer>().Distinct().ToList())
+          c.Update();
+      };
     }
 
     public ObservableCollection<ToolWindow> ToolWindows { get; } = new ObservableCollection<ToolWindow>();
@@ -250,6 +276,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
     public bool CanDocumentWindowsRaft { get; set; }
     public bool IsLiveSplittingEnabled { get; set; }
     public Workspace Workspace => Find<Workspace>(Content);
+    internal DockingWindow Active => myActive;
 
     public event EventHandler<DockingWindowEventArgs> WindowActivated, WindowDeactivated, WindowOpened, WindowClosed, WindowRegistered;
     public event EventHandler<DockingWindowContextMenuEventArgs> WindowContextMenu;
@@ -286,23 +313,44 @@ namespace ActiproSoftware.Windows.Controls.Docking
     {
       var old = w.Parent as DockingWindowContainer;
       var docs = myDocs ?? (myDocs = Find<TabbedMdiContainer>(Content));
-      var target = w.State == DockingWindowState.Document && docs != null ? docs : Tools(w.Dir);
+      var target = w.State == DockingWindowState.Floating ? (old?.Parent is Window ? old : Raft())
+        : w.State == DockingWindowState.Document && docs != null ? docs : Tools(w.Dir, w.State == DockingWindowState.AutoHide);
       if (target == old) return;
       old?.Remove(w);
       target.Items.Add(w);
       if (w.IsOpen) target.Select(w);
+      w.UpdateVisibility();
       target.Update();
+      w.ClearValue(WidthProperty);
+      w.ClearValue(HeightProperty);
       Fit(w);
     }
 
-    private DockingWindowContainer Tools(Direction dir)
+    // A floating window gets a container of its own in a window of its own; closing that window closes the docking windows in it.
+    private static DockingWindowContainer Raft()
+    {
+      var c = new DockingWindowContainer();
+      var raft = new Window {Content = c, Width = 300, Height = 300, ShowInTaskbar = false, WindowStyle = WindowStyle.ToolWindow};
+      raft.SetBinding(Window.TitleProperty, new Binding("SelectedItem.Title") {Source = c});
+      raft.Closing += (s, e) =>
+      {
+        e.Cancel = c.Windows.Any();
+        foreach (var w in c.Windows.ToList()) w.Close();
+      };
+      return c;
+    }
+
+    // Auto-hide windows have containers of their own at their side, with the tabs along the edge.
+    private DockingWindowContainer Tools(Direction dir, bool autoHide)
     {
       if (dir == Direction.Content) dir = Direction.Right;
-      if (!myTools.TryGetValue(dir, out var c))
+      var map = autoHide ? myAutoHides : myTools;
+      if (!map.TryGetValue(dir, out var c))
       {
         var side = dir == Direction.Left ? Dock.Left : dir == Direction.Up ? Dock.Top : dir == Direction.Down ? Dock.Bottom : Dock.Right;
-        c = myTools[dir] = new DockingWindowContainer();
-        if (side == Dock.Left || side == Dock.Right) c.Width = 250;
+        c = map[dir] = new DockingWindowContainer();
+        if (autoHide) c.TabStripPlacement = side;
+        else if (side == Dock.Left || side == Dock.Right) c.Width = 250;
         else c.Height = 200;
         DockPanel.SetDock(c, side);
         myRoot.Children.Insert(0, c);
@@ -310,13 +358,19 @@ namespace ActiproSoftware.Windows.Controls.Docking
       return c;
     }
 
-    // A docked window's control size sets the breadth of its side container.
+    // A docked window's control size sets the breadth of its side container, a floating window's the size of its window, and an
+    // auto-hide window's its own breadth (250 by 200 by default), so that its container shrinks to its tabs while it hides.
     private static void Fit(DockingWindow w)
     {
-      var size = w == null ? Size.Empty : GetControlSize(w);
-      if (size.IsEmpty || !(w.Parent is DockingWindowContainer c) || c is TabbedMdiContainer) return;
-      if (w.Dir == Direction.Up || w.Dir == Direction.Down) c.Height = size.Height;
-      else c.Width = size.Width;
+      if (!(w?.Parent is DockingWindowContainer c) || c is TabbedMdiContainer) return;
+      var size = GetControlSize(w);
+      var autoHide = w.State == DockingWindowState.AutoHide;
+      if (size.IsEmpty && autoHide) size = new Size(250, 200);
+      if (size.IsEmpty) return;
+      var vertical = w.Dir == Direction.Up || w.Dir == Direction.Down;
+      FrameworkElement e = c.Parent as Window ?? (autoHide ? w : (FrameworkElement)c);
+      if (e is Window || vertical) e.Height = size.Height;
+      if (e is Window || !vertical) e.Width = size.Width;
     }
 
     // Puts the window's container and a new one side by side (one above the other when horizontal) and moves the window into the new one.
@@ -358,6 +412,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
       {
         var old = myActive;
         myActive = w;
+        old?.UpdateVisibility();
+        w.UpdateVisibility();
         if (old != null) Raise(WindowDeactivated, old);
         Raise(WindowActivated, w);
       }
@@ -377,6 +433,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
     {
       if (myActive != w) return;
       myActive = null;
+      w.UpdateVisibility();
       Raise(WindowDeactivated, w);
     }
 
