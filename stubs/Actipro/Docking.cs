@@ -168,10 +168,13 @@ namespace ActiproSoftware.Windows.Controls.Docking
       else site.DocumentWindows.Remove((DocumentWindow)this);
     }
 
-    // Focus goes to the content (which keeps track of its own last focused element), else to the window.
+    // Focus goes to the content (which may pass it on to its own last focused element), else, when it doesn't end up inside the
+    // content, to the window.
     internal void FocusContent()
     {
-      if (!(Content is UIElement c && c.Focus())) Focus();
+      var content = Content as UIElement;
+      content?.Focus();
+      if (content?.IsKeyboardFocusWithin != true) Focus();
     }
 
     // Focus entering an open window makes it the site's active window.
@@ -286,6 +289,19 @@ namespace ActiproSoftware.Windows.Controls.Docking
     public static Size GetControlSize(DependencyObject obj) => (Size)obj.GetValue(ControlSizeProperty);
 
     protected override IEnumerator LogicalChildren => new[] {myRoot, Content}.Where(x => x != null).GetEnumerator();
+
+    // Key downs anywhere in the site go to its switcher, which closes once Ctrl and Alt are up.
+    protected override void OnPreviewKeyDown(KeyEventArgs e)
+    {
+      base.OnPreviewKeyDown(e);
+      if (!e.Handled) Switcher.ProcessKeyDown(this, e);
+    }
+
+    protected override void OnPreviewKeyUp(KeyEventArgs e)
+    {
+      base.OnPreviewKeyUp(e);
+      if (Switcher.IsOpen && (Keyboard.Modifiers & (ModifierKeys.Alt | ModifierKeys.Control)) == 0) Switcher.Close();
+    }
 
     public override void OnApplyTemplate()
     {
