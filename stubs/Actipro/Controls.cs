@@ -1,8 +1,10 @@
-// Stand-in for the small controls: pixel snapper, property grid, and the default dock site style put into the application's resources.
+// Stand-in for the small controls: pixel snapper, property grid (the framework's own, hosted), and the default dock site style put into the application's resources.
 using System;
+using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Forms.Integration;
 using ActiproSoftware.Windows.Controls.Docking;
 
 namespace ActiproSoftware.Windows.Controls
@@ -36,11 +38,50 @@ namespace ActiproSoftware.Windows.Controls
 
 namespace ActiproSoftware.Windows.Controls.PropertyGrid
 {
-  public class PropertyGrid : Control
+
+  // The framework's own property grid, hosted: it shows the selected object's properties and lets them be edited.
+  public class PropertyGrid : WindowsFormsHost
   {
-    public object SelectedObject { get; set; }
-    public bool IsSummaryVisible { get; set; }
-    public bool IsReadOnly { get; set; }
+    private readonly System.Windows.Forms.PropertyGrid myGrid = new System.Windows.Forms.PropertyGrid();
+    private object mySelectedObject;
+    private bool myIsReadOnly;
+    private TypeDescriptionProvider myReadOnlyProvider;
+
+    public PropertyGrid()
+    {
+      Child = myGrid;
+    }
+
+    public object SelectedObject
+    {
+      get => mySelectedObject;
+      set
+      {
+        mySelectedObject = value;
+        Show();
+      }
+    }
+
+    public bool IsSummaryVisible { get => myGrid.HelpVisible; set => myGrid.HelpVisible = value; }
+
+    public bool IsReadOnly
+    {
+      get => myIsReadOnly;
+      set
+      {
+        myIsReadOnly = value;
+        Show();
+      }
+    }
+
+    // While the grid is read-only, its object carries a ReadOnly attribute, which keeps its values readable but not editable.
+    private void Show()
+    {
+      if (myReadOnlyProvider != null) TypeDescriptor.RemoveProvider(myReadOnlyProvider, myGrid.SelectedObject);
+      myReadOnlyProvider = myIsReadOnly && mySelectedObject != null ? TypeDescriptor.AddAttributes(mySelectedObject, new ReadOnlyAttribute(true)) : null;
+      myGrid.SelectedObject = mySelectedObject;
+      myGrid.Refresh();
+    }
   }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for the platform's tool window manager, frames, icons and UI application: descriptors become classes whose frame the factory makes once.
+// Stand-in for the platform's tool window manager, frames, icons and UI application: descriptors become classes whose frame the factory makes once, with the descriptor's title.
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
@@ -118,6 +118,7 @@ namespace JetBrains.Application.UI.ToolWindowManagement
     protected ToolWindowDescriptor(ToolWindowId id) { Id = id; }
 
     public ToolWindowId Id { get; }
+    public string Title { get; protected set; }
     public IconId Icon { get; protected set; }
     public int InitialWidth { get; protected set; }
     public int InitialHeight { get; protected set; }
@@ -139,6 +140,8 @@ namespace JetBrains.Application.UI.ToolWindowManagement
 
     public IProperty<bool> Visible { get; }
     public IProperty<bool> Active { get; }
+
+    internal void SetTitle(string title) { myTitle.Value = title; }
 
     public abstract void Show(bool activate = true);
     public abstract void Close();
@@ -182,9 +185,15 @@ namespace JetBrains.Application.UI.ToolWindowManagement
       get { return myFrame == null ? EmptyArray<TopLevelToolWindowFrameBase>.Instance : new[] {myFrame}; }
     }
 
+    // The frame is made once, with the descriptor's title.
     public TopLevelToolWindowFrameBase EnsureFrame()
     {
-      return myFrame ?? (myFrame = myFactory.CreateTopLevelFrame(myLifetime, Descriptor));
+      if (myFrame == null)
+      {
+        myFrame = myFactory.CreateTopLevelFrame(myLifetime, Descriptor);
+        myFrame.SetTitle(Descriptor.Title);
+      }
+      return myFrame;
     }
   }
 
