@@ -25,7 +25,7 @@ namespace ActiproSoftware.Windows.Controls.Docking.Serialization
 
     public void LoadFromString(string layout, DockSite dockSite)
     {
-      var entries = XElement.Parse(layout).Elements("ToolWindows").Elements("ToolWindow").ToList();
+      var entries = XElement.Parse(layout).Elements("ToolWindows").Elements("ToolWindow");
       myMissing.Clear();
       dockSite.WindowRegistered -= OnWindowRegistered;
       dockSite.WindowRegistered += OnWindowRegistered;
