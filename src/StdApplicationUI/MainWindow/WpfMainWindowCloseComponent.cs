@@ -20,10 +20,10 @@ namespace JetBrains.Standalone.TabWell.StdApplicationUI.MainWindow
       myReportsProductsAllowedToRun = reportsProductsAllowedToRun;
       myShutdowner = shutdowner;
 
-      wpfMainWindow.MainWpfWindow.ForEachValue(lifetime, (lt, window) =>
+      wpfMainWindow.MainWpfWindow.ForEachValue_NotNull(lifetime, (lt, window) =>
       {
         // The handler is attached for as long as this window value lives and is removed when it
-        // goes, so a replaced window keeps no stale handler.
+        // goes, so a replaced window keeps no stale handler. A null window has nothing to attach.
         lt.AddBracket(() => window.Closing += OnMainWindowClosing,
           () => window.Closing -= OnMainWindowClosing);
       });
