@@ -249,25 +249,25 @@ namespace JetBrains.Standalone.TabWell.StdApplicationUI.Docking
     /// Exposes the close-all list and the window itself through data rules and, when an action bar
     /// manager exists, wires the tabbed-window popup menu.
     /// </summary>
-    private void AttachActionSystem(Lifetime lifetime, DockingWindow documentWindow)
+    private void AttachActionSystem(Lifetime lifetime, DockingWindow dockingWindow)
     {
       string ruleid = this.GetType().Name;
 
-      documentWindow.AddDataRule(lifetime, ruleid + "::CloseList",
-        UIDataConstants.CloseAllItems, ctx => GetCloseList(documentWindow));
+      dockingWindow.AddDataRule(lifetime, ruleid + "::CloseList",
+        UIDataConstants.CloseAllItems, ctx => GetCloseList(dockingWindow));
 
-      documentWindow.AddDataRule(lifetime, ruleid + "::DockingWindow",
-        DockingConstants.DockingWindow, documentWindow);
+      dockingWindow.AddDataRule(lifetime, ruleid + "::DockingWindow",
+        DockingConstants.DockingWindow, dockingWindow);
 
       if (myActionBarManager != null)
       {
-        AttachPopupToActiproDockingWindow(myActionBarManager, documentWindow, "TabbedWindowActions", lifetime);
+        AttachPopupToActiproDockingWindow(myActionBarManager, dockingWindow, DockingConstants.ActionGroupId, lifetime);
       }
     }
 
     private void AttachPopupToActiproDockingWindow(
       IActionBarManager actionBarManager,
-      DockingWindow documentWindow,
+      DockingWindow dockingWindow,
       string actionGroupId,
       Lifetime lifetime)
     {
@@ -287,14 +287,14 @@ namespace JetBrains.Standalone.TabWell.StdApplicationUI.Docking
             // coordinates to screen coordinates.
             actionBarManager.ShowPopupMenu(lifetime, myThreading, 
               (IActionGroupDef)actionBarManager.ActionManager.Defs.GetActionDefById(actionGroupId),
-              () => actionBarManager.ActionManager.DataContexts.FindDataRules.FindDataRulesInControl((EitherControl)(UIElement)element),
+              () => actionBarManager.ActionManager.DataContexts.FindDataRules.FindDataRulesInControl((EitherControl)element),
               container.PointToScreen(Mouse.GetPosition(container)));
           });
         }));
 
       lifetime.AddBracket(
-        () => documentWindow.CommandBindings.Add(commandBinding),
-        () => documentWindow.CommandBindings.Remove(commandBinding));
+        () => dockingWindow.CommandBindings.Add(commandBinding),
+        () => dockingWindow.CommandBindings.Remove(commandBinding));
     }
 
     private class DockedWindowsCloseAllItem : ICloseAllItem
