@@ -69,7 +69,7 @@ namespace JetBrains.Standalone.TabWell.ToolWindowManagement
       // Marking the event handled stops ancestors from also reacting to focus entering the pane.
       e.Handled = true;
 
-      var newFocus = e.NewFocus as IInputElement;
+      var newFocus = e.NewFocus;
 
       if (ReferenceEquals(e.NewFocus, this))
       {

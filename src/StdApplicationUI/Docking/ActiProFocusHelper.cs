@@ -58,11 +58,11 @@ namespace JetBrains.Standalone.TabWell.StdApplicationUI.Docking
                 while (obj is UIElement)
                 {
                   obj = VisualTreeHelper.GetParent((DependencyObject)obj) as UIElement;
-                  var manager = obj as DockingWindowContainer;
+                  var container = obj as DockingWindowContainer;
 
-                  if (manager != null)
+                  if (container != null)
                   {
-                    manager.FocusSelectedWindow();
+                    container.FocusSelectedWindow();
                     break;
                   }
                 }
@@ -86,8 +86,8 @@ namespace JetBrains.Standalone.TabWell.StdApplicationUI.Docking
         if (src != null)
           return src.RootVisual as UIElement;
 
-        var xstyle = JetBrains.UI.Interop.Helpers.GetWindowStyle(hwnd);
-        if ((xstyle & WindowStyles.WS_CHILD) == 0)
+        var style = JetBrains.UI.Interop.Helpers.GetWindowStyle(hwnd);
+        if ((style & WindowStyles.WS_CHILD) == 0)
           break;
 
         hwnd = JetBrains.Interop.WinApi.User32Dll.Helpers.GetParent(hwnd);
