@@ -47,13 +47,13 @@ namespace JetBrains.Standalone.TabWell.StdApplicationUI.MainWindow
       IActiProDockSiteProvider dockSiteProvider,
       LayoutSettingsManager layoutSettingsManager,
       IPlatformResourceDictionary platformResourceDictionary,
-      ITheming environment,
+      ITheming theming,
       [NotNull] IEnumerable<IStandaloneApplicationTrait> applicationTraits,
       IApplicationHost applicationHost,
       IHideSplashScreen hideSplashScreen)
     {
-      ((IWpfMainWindow) mainwin).MainWpfWindow.EnsureReadonly(new StandardPreconditions.ReadonlyToken("The current FillTabWellMainWindow implementation assumes there is only one window."));
-      var window = ((IWpfMainWindow) mainwin).MainWpfWindow.Value;
+      mainwin.MainWpfWindow.EnsureReadonly(new StandardPreconditions.ReadonlyToken("The current FillTabWellMainWindow implementation assumes there is only one window."));
+      var window = mainwin.MainWpfWindow.Value;
 
       // Only one trait is supported; with two or more the error is only logged, the trait becomes
       // null and menu and toolbar stay hidden.
@@ -75,7 +75,7 @@ namespace JetBrains.Standalone.TabWell.StdApplicationUI.MainWindow
 
       window.ResizeMode = ResizeMode.CanResizeWithGrip;
       window.Resources = platformResourceDictionary.PlatformResources;
-      window.Name = ((IProductInfo) applicationHost.HostProductInfo).ProductTechnicalName + "MainWindow";
+      window.Name = applicationHost.HostProductInfo.ProductTechnicalName + "MainWindow";
 
       var panel = new Grid();
 
@@ -89,14 +89,14 @@ namespace JetBrains.Standalone.TabWell.StdApplicationUI.MainWindow
         .FlowInto(lifetime, menucontent, ContentPresenter.ContentProperty);
       panel.AddRowChild(null, menucontent);
 
-      var menubar = new ContentPresenter();
+      var toolbar = new ContentPresenter();
       // The toolbar follows the same rule: a null ID hides it.
-      var baractionProperty = new Property<string>(lifetime, "ToolbarActionID", trait?.MainToolbarActionID, true, null);
-      baractionProperty.CreateIsNotNull(lifetime).FlowIntoVisibility(lifetime, menubar);
-      baractionProperty.Select(lifetime, "ToActionBarData",
+      var toolbarProperty = new Property<string>(lifetime, "ToolbarActionID", trait?.MainToolbarActionID, true, null);
+      toolbarProperty.CreateIsNotNull(lifetime).FlowIntoVisibility(lifetime, toolbar);
+      toolbarProperty.Select(lifetime, "ToActionBarData",
         actionid => actionid != null ? new ActionBarAutomationFocusedControlScope(barman, actionid) : null)
-        .FlowInto(lifetime, menubar, ContentPresenter.ContentProperty);
-      panel.AddRowChild(null, menubar);
+        .FlowInto(lifetime, toolbar, ContentPresenter.ContentProperty);
+      panel.AddRowChild(null, toolbar);
 
       var contentPresenter = new ContentPresenter {Content = dockSiteProvider.CreateDockSite(lifetime).Value};
       // Only the dock site row takes the "*" height, so menu, toolbar and status bar size to their
@@ -108,13 +108,13 @@ namespace JetBrains.Standalone.TabWell.StdApplicationUI.MainWindow
       var indicators = new ListEvents<AvalonStatusBarShim.IndicatorView>(lifetime, "ASBS.IndicatorViews");
 
       AvalonStatusBarShim.ConvertIndicatorsIntoViewsLive(lifetime, statusbar.Indicators, indicators, mainWindowPopupWindowContext,
-        jetPopupMenus, windowsHookManager, environment);
+        jetPopupMenus, windowsHookManager, theming);
       // The status bar is forced visible because the standalone window always shows it in the last
       // row.
       statusbar.IsVisible.Value = true;
       panel.AddRowChild(null, new StandaloneStatusBarView
       {
-        DataContext = new StandaloneStatusBarAutomation(statusbar, indicators, environment)
+        DataContext = new StandaloneStatusBarAutomation(statusbar, indicators, theming)
       });
       window.Content = panel;
       // Clearing the content when the lifetime ends lets the next owner pass the empty-content
@@ -125,7 +125,7 @@ namespace JetBrains.Standalone.TabWell.StdApplicationUI.MainWindow
       // A nested lifetime for the settings properties, so their save handlers stop with this
       // lifetime.
       var settingsContextToSaveOnExit =
-        JetBrains.DataFlow.Lifetimes.Define(lifetime, "SettingsContextToSaveOnExit", null, null).Lifetime;
+        Lifetimes.Define(lifetime, "SettingsContextToSaveOnExit").Lifetime;
 
       var windowStateProperty = GetWindowStateProperty(settingsContextToSaveOnExit, layoutSettingsManager);
       var windowPositionProperty = GetWindowPositionProperty(settingsContextToSaveOnExit, layoutSettingsManager);
